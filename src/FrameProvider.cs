@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using WinectGesture;
+
+public sealed class FrameProvider
+{
+    static FrameProvider _me;
+
+    int lastFrameId = 0;
+    HandTracker handTracker;
+    Engine gestureReader;
+    GestureMap gestureHolder = new GestureMap();
+
+    FrameProvider()
+    {
+        this.handTracker = HandTracker.GetInstance();
+        this.gestureReader = Engine.GetReader();
+    }
+
+    public static FrameProvider Instance()
+    {
+        if (_me == null)
+        {
+            _me = new FrameProvider();
+        }
+        return _me;
+    }
+
+    public bool Refresh()
+    {
+        // True only for a newly seen frame; a repeated frame id returns false.
+        if (handTracker.Update() &&
+            this.lastFrameId != handTracker.GetFrameId())
+        {
+            // The id is recorded before the enabled check, so a frame that arrives while gesture
+            // reading is off counts as handled and is never classified later.
+            this.lastFrameId = handTracker.GetFrameId();
+            if (!gestureReader.IsEnabled())
+            {
+                return true;
+            }
+
+            int firstId = Int32.MaxValue;
+            foreach(FingerSample frame in handTracker.GetHands().Values)
+            {
+                var data = gestureReader.GetGesture(Engine.GetPointables(frame));
+                this.gestureHolder.SetGesture(frame.Id, data);
+                if (firstId > frame.Id)
+                {
+                    firstId = frame.Id;
+                }
+            }
+            return true;
+        }
+        return false;
+    }
+
+    public int FirstKey()
+    {
+        lock (this)
+        {
+            if (AppState.GetContainer().GetIdentitiesDictionary().Count == 0)
+            {
+                return -1;
+            }
+
+            return KeyAt(1);
+        }
+    }
+
+    /// <summary>
+    /// Position is 1-based, so KeyAt(1) gives the first key; a position past the key count gives
+    /// -1.
+    /// </summary>
+    public int KeyAt(int user)
+    {
+        if (Keys().Length < user)
+        {
+            return -1;
+        }
+
+        return Keys()[user - 1];
+    }
+
+    public int[] Keys()
+    {
+        return AppState.GetContainer().GetIdentitiesDictionary().Keys.ToArray<int>();
+    }
+
+    public bool HasKey(int id)
+    {
+        return AppState.GetContainer().GetIdentitiesDictionary().ContainsKey(id);
+    }
+
+    public FingerGesture GetGesture(int id)
+    {
+        return this.gestureHolder.GetGesture(id);
+    }
+
+    ~FrameProvider()
+    {
+    }
+}
