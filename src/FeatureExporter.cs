@@ -15,13 +15,10 @@ public sealed class FeatureExporter
 {
     public static float[] Resample(float[] vect, int dim)
     {
-        // Step is (n-1)/dim, so the last sample is never reached; for example, 11 values into 5
-        // gives step 2 and indices 0,2,4,6,8.
-        float step = (float)(vect.Length - 1)/(float)dim;
         float[] nVect = new float[dim];
         for (int i = 0; i < dim; i++) 
         {
-            float idx =  i * step;
+            float idx = (float)(i * (vect.Length - 1))/(float)(dim - 1);
             int left = (int)Math.Floor(idx);
             // With a whole-number idx, left equals right and weigh is 0, so the value is copied
             // exactly.
@@ -66,7 +63,7 @@ public sealed class FeatureExporter
         // The text and image share the IdToMerge name, so each sample pairs with its depth
         // snapshot.
         System.IO.File.WriteAllText(@"..\..\..\Data\" + HandTracker.GetInstance().IdToMerge() + ".txt", descriptorsStr);
-        Image<Gray, byte> dm = HandTracker.GetInstance().CreateDepthMap(FrameProvider.GetInstance().DepthImg(), true, true, true);
+        Image<Gray, byte> dm = HandTracker.GetInstance().CreateDepthMap(FrameProvider.Instance().DepthImg(), true, true, true);
         dm.Save(@"..\..\..\Data\" + HandTracker.GetInstance().IdToMerge() + ".jpg");
         Console.WriteLine(@"..\..\..\Data\" + HandTracker.GetInstance().IdToMerge() + ".txt");
     }

@@ -14,7 +14,7 @@ public sealed class FrameProvider
     FrameProvider()
     {
         this.handTracker = HandTracker.GetInstance();
-        this.gestureReader = Engine.GetReader();
+        this.gestureReader = Engine.Instance;
     }
 
     public static FrameProvider Instance()
@@ -59,7 +59,7 @@ public sealed class FrameProvider
     {
         lock (this)
         {
-            if (AppState.GetContainer().GetIdentitiesDictionary().Count == 0)
+            if (handTracker.GetHands().Count == 0)
             {
                 return -1;
             }
@@ -84,12 +84,17 @@ public sealed class FrameProvider
 
     public int[] Keys()
     {
-        return AppState.GetContainer().GetIdentitiesDictionary().Keys.ToArray<int>();
+        return handTracker.GetHands().Keys.ToArray<int>();
     }
 
     public bool HasKey(int id)
     {
-        return AppState.GetContainer().GetIdentitiesDictionary().ContainsKey(id);
+        return handTracker.GetHands().ContainsKey(id);
+    }
+
+    public OpenNI.DepthMetaData DepthImg()
+    {
+        return handTracker.Depth;
     }
 
     public FingerGesture GetGesture(int id)

@@ -142,10 +142,7 @@ public sealed class GestureForm : Form
         if (!initDone)
         {
             TimeSpan ts = DateTime.Now - HandDepthAndClickTimerStart;
-            // Milliseconds is only the millisecond component (0-999) of the span, not the total
-            // elapsed time, so the check is true only for part of each second rather than once 500
-            // ms have passed.
-            if (ts.Milliseconds > 500)
+            if (ts.TotalMilliseconds > 500)
             {
                 Init();
                 initDone = true;
@@ -154,16 +151,16 @@ public sealed class GestureForm : Form
 
         // The UI thread reads hand state under this lock; MoveMouseToHand updates the sensor and
         // hand order without taking it.
-        lock (HandTracker.Instance)
+        lock (HandTracker.GetInstance())
         {
-            int NPRaw = FrameProvider.Instance.GetLastHand();
-            int NPHaar = FrameProvider.Instance.GetNthLastHand(2);
+            int NPRaw = FrameProvider.Instance().FirstKey();
+            int NPHaar = FrameProvider.Instance().KeyAt(2);
 
             // Show images if required
             if (NPRaw > 0)
             {
-                imageBoxDRaw.Image = HandTracker.Instance.RectifyImage(FrameProvider.Instance.GetLastHand(), false, false, true);
-                FingerGesture FingerGestureRaw = FrameProvider.Instance.GetFingerClass(NPRaw);
+                imageBoxDRaw.Image = HandTracker.GetInstance().RectifyImage(FrameProvider.Instance().FirstKey(), false, false, true);
+                FingerGesture FingerGestureRaw = FrameProvider.Instance().GetGesture(NPRaw);
                 textBox1.Text = FingerGestureRaw.ToString();
             }
             else
@@ -174,8 +171,8 @@ public sealed class GestureForm : Form
 
             if (NPHaar > 0)
             {
-                imageBoxHaar.Image = HandTracker.Instance.RectifyImage(FrameProvider.Instance.GetNthLastHand(2), false, false, true);
-                FingerGesture FingerGestureHaar = FrameProvider.Instance.GetFingerClass(NPHaar);
+                imageBoxHaar.Image = HandTracker.GetInstance().RectifyImage(FrameProvider.Instance().KeyAt(2), false, false, true);
+                FingerGesture FingerGestureHaar = FrameProvider.Instance().GetGesture(NPHaar);
                 textBox2.Text = FingerGestureHaar.ToString();
             }
             else
@@ -214,27 +211,27 @@ public sealed class GestureForm : Form
         while (true)
         {
             OpenNiSensor.GetInstance().Update();
-            FrameProvider.Instance.Update_HandOrder();
+            FrameProvider.Instance().Refresh();
 
-            int closestHand = FrameProvider.Instance.GetLastHand();
+            int closestHand = FrameProvider.Instance().FirstKey();
             // GetLastHand may return -1 when no hand is tracked; the pointer is then left
             // untouched, neither moved nor stopped.
             if (closestHand > -1)
             {
-                Point3D pt = HandTracker.Instance.GetRawHand(FrameProvider.Instance.GetLastHand()).position;
+                Point3D pt = HandTracker.GetInstance().GetRawHand(FrameProvider.Instance().FirstKey()).position;
                 // Maps a 640x480 sensor point to screen space around the screen centre, scaled by
                 // DISTANCE_MULTIPLIER. Example: on a 1920x1080 screen, a hand at X=330, Y=250
                 // gives (960 + 10*5, 540 + 10*5) = (1010, 590). Results can fall outside the
                 // screen; no clamping is done here.
                 PointF cursor_position = new PointF((screenWidth / 2) + (pt.X - 320) * DISTANCE_MULTIPLIER, (screenHeight / 2) + (pt.Y - 240) * DISTANCE_MULTIPLIER);
 
-                FingerSample CurrentHand = HandTracker.Instance.GetRawHand(closestHand);
+                FingerSample CurrentHand = HandTracker.GetInstance().GetRawHand(closestHand);
                 // The same hand is read twice in this pass, once for its position and once here,
                 // so the gesture check may see a newer sample than the one used for the cursor
                 // position.
                 if (CurrentHand != null)
                 {
-                    FingerGesture Gesture = FrameProvider.Instance.GetFingerClass(closestHand);
+                    FingerGesture Gesture = FrameProvider.Instance().GetGesture(closestHand);
                     // Only LEFT_DOWN moves the pointer; every other gesture, including NULL, stops
                     // it.
                     if (Gesture == FingerGesture.LEFT_DOWN)
@@ -268,7 +265,7 @@ public sealed class GestureForm : Form
 
     void newToolStripMenuItem_Click(object sender, EventArgs e)
     {
-        AboutForm aboutForm = new AboutForm();
+        AboutDialog aboutForm = new AboutDialog();
         aboutForm.Show();
         aboutForm.Focus();
     }
