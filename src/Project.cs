@@ -214,7 +214,7 @@ public sealed class GestureForm : Form
             FrameProvider.Instance().Refresh();
 
             int closestHand = FrameProvider.Instance().FirstKey();
-            // GetLastHand may return -1 when no hand is tracked; the pointer is then left
+            // FirstKey may return -1 when no hand is tracked; the pointer is then left
             // untouched, neither moved nor stopped.
             if (closestHand > -1)
             {

@@ -8,7 +8,7 @@ using Xunit;
 public class SensorTests
 {
     [Fact]
-    public void PlaysTheRecordingMirroredUntilMirrorIsTurnedOff()
+    public void PlaysTheRecordingMirroredUntilMirrorIsTurnedOffAndTheTrackerReadsIt()
     {
         string[] recording = Directory.GetFiles("../../../stubs/Recording", "*.png").OrderBy(f => f).ToArray();
         OpenNiSensor sensor = OpenNiSensor.GetInstance();
@@ -23,6 +23,10 @@ public class SensorTests
         DepthMetaData next = sensor.GetDepthGenerator().GetMetaData();
         Assert.Equal(first.FrameID + 1, next.FrameID);
         Assert.True(Matches(next, recording[(k + 1) % recording.Length], false));
+
+        Assert.True(HandTracker.GetInstance().Update());
+        Assert.Equal(next.FrameID, HandTracker.GetInstance().GetFrameId());
+        Assert.NotEmpty(HandTracker.GetInstance().GetHands());
     }
 
     static bool Matches(DepthMetaData frame, string png, bool mirrored)
