@@ -31,7 +31,7 @@ public sealed class HandTracker
     private readonly int MM_PER_LEVEL = 16;
 
     Dictionary<int, FingerSample> hands = new Dictionary<int, FingerSample>();
-    // The hand id of each pixel of the depth frame, 0 for none.
+    // The hand id of each pixel of the depth frame, 0 or -1 for none.
     int[] handOfPixel = new int[0];
     int frameId;
     string idToMerge;
@@ -65,15 +65,8 @@ public sealed class HandTracker
     public void FindHands(DepthMetaData depth)
     {
         int width = depth.XRes, height = depth.YRes;
-        int nearest = int.MaxValue;
-        for (int i = 0; i < width * height; i++)
-        {
-            int d = depth[i % width, i / width];
-            if (d > 0 && d < nearest)
-            {
-                nearest = d;
-            }
-        }
+        int nearest, farthest;
+        DepthRange(depth, out nearest, out farthest);
 
         Dictionary<int, FingerSample> found = new Dictionary<int, FingerSample>();
         int[] labels = new int[width * height];
@@ -111,11 +104,6 @@ public sealed class HandTracker
                 found.Add(hand.Id, Measure(hand, region, labels, depth));
             }
         }
-
-        for (int i = 0; i < labels.Length; i++)
-        {
-            labels[i] = Math.Max(labels[i], 0);
-        }
         // Swap in the finished frame at once, so that readers never see a half-built one.
         lock (this)
         {
@@ -124,6 +112,22 @@ public sealed class HandTracker
             hands = found;
             frameId = depth.FrameID;
             idToMerge = DateTime.Now.ToString("yyyyMMdd_HHmmss_") + frameId;
+        }
+    }
+
+    /// <summary>The nearest and the farthest reading of the frame.</summary>
+    static void DepthRange(DepthMetaData depth, out int near, out int far)
+    {
+        near = int.MaxValue;
+        far = 0;
+        for (int i = 0; i < depth.XRes * depth.YRes; i++)
+        {
+            int d = depth[i % depth.XRes, i / depth.XRes];
+            if (d > 0)
+            {
+                near = Math.Min(near, d);
+                far = Math.Max(far, d);
+            }
         }
     }
 
@@ -156,28 +160,21 @@ public sealed class HandTracker
         }
         hand.bounds = Rectangle.FromLTRB(left, top, right + 1, bottom + 1);
 
-        // City-block distance to the outside (the frame's border too), in two passes over the bounds.
-        int[] distance = new int[labels.Length];
-        region.ForEach(p => distance[p] = int.MaxValue / 2);
-        for (int y = top; y <= bottom; y++)
+        // City-block distance to the outside, in two passes over the bounds; past them is outside.
+        int w = hand.bounds.Width, h = hand.bounds.Height;
+        int[] distance = new int[w * h];
+        region.ForEach(p => distance[(p / width - top) * w + p % width - left] = int.MaxValue / 2);
+        for (int q = 0; q < w * h; q++)
         {
-            for (int x = left; x <= right; x++)
-            {
-                int p = y * width + x;
-                distance[p] = Math.Min(distance[p], Math.Min(x > 0 ? distance[p - 1] : 0, y > 0 ? distance[p - width] : 0) + 1);
-            }
+            distance[q] = Math.Min(distance[q], Math.Min(q % w > 0 ? distance[q - 1] : 0, q >= w ? distance[q - w] : 0) + 1);
         }
-        int centre = region[0];
-        for (int y = bottom; y >= top; y--)
+        int centre = 0;
+        for (int q = w * h - 1; q >= 0; q--)
         {
-            for (int x = right; x >= left; x--)
-            {
-                int p = y * width + x;
-                distance[p] = Math.Min(distance[p], Math.Min(x < width - 1 ? distance[p + 1] : 0, y < depth.YRes - 1 ? distance[p + width] : 0) + 1);
-                centre = distance[p] >= distance[centre] ? p : centre;
-            }
+            distance[q] = Math.Min(distance[q], Math.Min(q % w < w - 1 ? distance[q + 1] : 0, q < w * (h - 1) ? distance[q + w] : 0) + 1);
+            centre = distance[q] >= distance[centre] ? q : centre;
         }
-        hand.position = new Point3D(centre % width, centre / width, sumZ / region.Count);
+        hand.position = new Point3D(left + centre % w, top + centre / w, sumZ / region.Count);
         return hand;
     }
 
@@ -210,23 +207,15 @@ public sealed class HandTracker
     /// </summary>
     public Image<Gray, byte> CreateDepthMap(DepthMetaData depth, bool normalise, bool invert, bool handsOnly)
     {
-        int near = int.MaxValue, far = 0;
-        for (int i = 0; i < depth.XRes * depth.YRes; i++)
-        {
-            int d = depth[i % depth.XRes, i / depth.XRes];
-            if (d > 0)
-            {
-                near = Math.Min(near, d);
-                far = Math.Max(far, d);
-            }
-        }
+        int near, far;
+        DepthRange(depth, out near, out far);
         Image<Gray, byte> map = new Image<Gray, byte>(depth.XRes, depth.YRes);
         for (int y = 0; y < depth.YRes; y++)
         {
             for (int x = 0; x < depth.XRes; x++)
             {
                 int d = depth[x, y];
-                if (d == 0 || (handsOnly && handOfPixel[y * depth.XRes + x] == 0))
+                if (d == 0 || (handsOnly && handOfPixel[y * depth.XRes + x] <= 0))
                 {
                     continue;
                 }
