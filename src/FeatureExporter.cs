@@ -45,7 +45,11 @@ public sealed class FeatureExporter
     {
         string descriptorsStr = string.Empty;
 
-        // Uses the first tracked hand and throws if no hand is tracked.
+        // Uses the first tracked hand; with no hand tracked there is nothing to export.
+        if (HandTracker.GetInstance().GetHands().Count == 0)
+        {
+            return;
+        }
         int handID = HandTracker.GetInstance().GetHands().Keys.ToArray()[0];
         FingerSample hand = HandTracker.GetInstance().GetHands()[handID];
 

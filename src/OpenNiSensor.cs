@@ -44,8 +44,8 @@ public sealed class OpenNiSensor
             this.context = new Context();
         }
 
-        // Mirroring is set on the depth generator only; _rawMirror records the applied state so
-        // Update can tell when Mirror changes.
+        // Mirroring is set here on the depth generator, and on the image generator when it is
+        // created; _rawMirror records the applied state so Update can tell when Mirror changes.
         mirrorCap = this.GetDepthGenerator().MirrorCapability;
         mirrorCap.SetMirror(Mirror);
         _rawMirror = Mirror;
@@ -137,6 +137,10 @@ public sealed class OpenNiSensor
         if (Mirror != _rawMirror) 
         {
             mirrorCap.SetMirror(Mirror);
+            if (imageGenerator != null)
+            {
+                imageGenerator.MirrorCapability.SetMirror(Mirror);
+            }
             _rawMirror = Mirror;
         }
         // Blocks until new data is available, then updates every node.

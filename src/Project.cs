@@ -149,8 +149,8 @@ public sealed class GestureForm : Form
             }
         }
 
-        // The UI thread reads hand state under this lock; MoveMouseToHand updates the sensor and
-        // hand order without taking it.
+        // The UI thread reads hand state under this lock; MoveMouseToHand's new frames are swapped
+        // in under it too (HandTracker.FindHands), so both reads below see the same hands.
         lock (HandTracker.GetInstance())
         {
             int NPRaw = FrameProvider.Instance().FirstKey();

@@ -49,9 +49,11 @@ public sealed class SvmClassifier : ClassifierBase
 
     public override int Predict(float[,] matCompuDescriptor)
     {
-        Matrix<float> query = new Matrix<float>(matCompuDescriptor);
-        // The float result is truncated to int, so labels are expected to be whole numbers.
-        return (int)m_svm.Predict(query);
+        using (Matrix<float> query = new Matrix<float>(matCompuDescriptor))
+        {
+            // The float result is truncated to int, so labels are expected to be whole numbers.
+            return (int)m_svm.Predict(query);
+        }
     }
 
     public override void Dispose2()

@@ -65,5 +65,9 @@ public class HandTrackerTests
             File.Delete(name + ".txt");
             File.Delete(name + ".jpg");
         }
+
+        tracker.FindHands(Frames.Frame(5, new ushort[640 * 480]));
+        FeatureExporter.ExportClassification();
+        Assert.False(File.Exists("../../../Data/" + tracker.IdToMerge() + ".txt"));
     }
 }
