@@ -207,8 +207,11 @@ public sealed class HandTracker
     /// </summary>
     public Image<Gray, byte> CreateDepthMap(DepthMetaData depth, bool normalise, bool invert, bool handsOnly)
     {
-        int near, far;
-        DepthRange(depth, out near, out far);
+        int near = 0, far = 0;
+        if (normalise)
+        {
+            DepthRange(depth, out near, out far);
+        }
         Image<Gray, byte> map = new Image<Gray, byte>(depth.XRes, depth.YRes);
         for (int y = 0; y < depth.YRes; y++)
         {
