@@ -18,7 +18,7 @@ public sealed class FeatureExporter
         float[] nVect = new float[dim];
         for (int i = 0; i < dim; i++) 
         {
-            float idx = (float)(i * (vect.Length - 1))/(float)(dim - 1);
+            float idx = (float)(i * (vect.Length - 1))/(dim - 1);
             int left = (int)Math.Floor(idx);
             // With a whole-number idx, left equals right and weigh is 0, so the value is copied
             // exactly.

@@ -40,15 +40,10 @@ public sealed class FrameProvider
                 return true;
             }
 
-            int firstId = Int32.MaxValue;
             foreach(FingerSample frame in handTracker.GetHands().Values)
             {
                 var data = gestureReader.GetGesture(Engine.GetPointables(frame));
                 this.gestureHolder.SetGesture(frame.Id, data);
-                if (firstId > frame.Id)
-                {
-                    firstId = frame.Id;
-                }
             }
             return true;
         }
@@ -100,9 +95,5 @@ public sealed class FrameProvider
     public FingerGesture GetGesture(int id)
     {
         return this.gestureHolder.GetGesture(id);
-    }
-
-    ~FrameProvider()
-    {
     }
 }
