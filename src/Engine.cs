@@ -34,9 +34,9 @@ public abstract class ClassifierBase
 {
     public abstract bool Train(float[,] matCompuDescriptor, int[,] matCompuResponse);
     public abstract int Predict(float[,] matCompuDescriptor);
-    public abstract void Dispose2();
-    public abstract void Save2(string fileName);
-    public abstract void Load2(string fileName);
+    public abstract void Dispose();
+    public abstract void Save(string fileName);
+    public abstract void Load(string fileName);
 }
 
 /// <summary>

@@ -56,17 +56,17 @@ public sealed class SvmClassifier : ClassifierBase
         }
     }
 
-    public override void Dispose2()
+    public override void Dispose()
     {
         m_svm.Dispose();
     }
 
-    public override void Save2(string fileName)
+    public override void Save(string fileName)
     {
         m_svm.Save(fileName);
     }
 
-    public override void Load2(string fileName)
+    public override void Load(string fileName)
     {
         m_svm.Load(fileName);
     }

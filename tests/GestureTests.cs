@@ -45,9 +45,9 @@ public class GestureTests
         Assert.Equal(7, svm.Predict(new float[,] { { 0.95f, 0.95f } }));
 
         string file = Path.GetTempFileName();
-        svm.Save2(file);
-        svm.Dispose2();
-        svm.Load2(file);
+        svm.Save(file);
+        svm.Dispose();
+        svm.Load(file);
         File.Delete(file);
         Assert.Equal(3, svm.Predict(new float[,] { { 0.05f, 0.05f } }));
         Assert.Equal(7, svm.Predict(new float[,] { { 0.95f, 0.95f } }));
