@@ -79,7 +79,7 @@ public sealed class Engine
         classifier.Train(descriptors, labels);
     }
 
-    public void StartHandTracking()
+    public void StartGestureReading()
     {
         enabled = true;
     }
@@ -103,16 +103,16 @@ public sealed class Engine
         return (FingerGesture)classifier.Predict(query);
     }
 
-    public static float[] GetPointables(FingerSample hand)
+    public static float[] GetDescriptors(FingerSample hand)
     {
-        return Get(hand).DescriptorsToClassify();
+        return GetClassificationData(hand).DescriptorsToClassify();
     }
 
     /// <summary>
     /// The hand's descriptor: the distances from its centre to its outline in order of angle,
     /// resampled and divided by the largest, and the number of fingers that stick out of the palm.
     /// </summary>
-    public static FingerClassificationData Get(FingerSample hand)
+    public static FingerClassificationData GetClassificationData(FingerSample hand)
     {
         Point centre = new Point((int)hand.position.X, (int)hand.position.Y);
         float[] distances = hand.outline

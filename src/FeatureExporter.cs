@@ -53,7 +53,7 @@ public sealed class FeatureExporter
         int handID = HandTracker.GetInstance().GetHands().Keys.ToArray()[0];
         FingerSample hand = HandTracker.GetInstance().GetHands()[handID];
 
-        FingerClassificationData fd = Engine.Get(hand);
+        FingerClassificationData fd = Engine.GetClassificationData(hand);
         float[] descriptorsToClassify = fd.DescriptorsToClassify();
 
         for (int i = 0; i < descriptorsToClassify.Length; i++) 

@@ -42,7 +42,7 @@ public sealed class FrameProvider
 
             foreach(FingerSample frame in handTracker.GetHands().Values)
             {
-                var data = gestureReader.GetGesture(Engine.GetPointables(frame));
+                var data = gestureReader.GetGesture(Engine.GetDescriptors(frame));
                 this.gestureHolder.SetGesture(frame.Id, data);
             }
             return true;

@@ -195,7 +195,7 @@ public sealed class GestureForm : Form
         {
             ApplicationHost.Instance.Invoke(new ApplicationHost.IdleHandler(OnHotkeyCommand));
         }
-        Engine.Instance.StartHandTracking();
+        Engine.Instance.StartGestureReading();
         StatusLogger.Instance.Log("STATUS_MESSAGE");
         rectifyThread = new Thread(new ThreadStart(MoveMouseToHand));
         rectifyThread.IsBackground = true;

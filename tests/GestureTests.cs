@@ -11,7 +11,7 @@ public class GestureTests
         foreach (int[] pose in new[] { Frames.FIST, Frames.ONE, Frames.TWO, Frames.PALM })
         {
             HandTracker.GetInstance().FindHands(Frames.Frame(5, Frames.Hand(Frames.Wall(), 300, 250, pose)));
-            FingerClassificationData data = Engine.Get(HandTracker.GetInstance().GetRawHand(1));
+            FingerClassificationData data = Engine.GetClassificationData(HandTracker.GetInstance().GetRawHand(1));
             Assert.Equal(pose.Length, data.numFingers);
             Assert.All(data.NormalisedHistogramBins, b => Assert.InRange(b, 0f, 1f));
             Assert.Contains(1f, data.NormalisedHistogramBins);

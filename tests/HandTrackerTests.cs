@@ -54,7 +54,7 @@ public class HandTrackerTests
         try
         {
             string[] lines = File.ReadAllLines(name + ".txt");
-            Assert.Equal(Engine.GetPointables(tracker.GetRawHand(1)).Select(v => v + " "), lines);
+            Assert.Equal(Engine.GetDescriptors(tracker.GetRawHand(1)).Select(v => v + " "), lines);
             using (Bitmap depthMap = new Bitmap(name + ".jpg"))
             {
                 Assert.Equal(new Size(640, 480), depthMap.Size);

@@ -31,7 +31,7 @@ public class ReadingTests
         Assert.Equal(FingerGesture.NULL, frames.GetGesture(1));
         Assert.False(frames.Refresh());
 
-        Engine.Instance.StartHandTracking();
+        Engine.Instance.StartGestureReading();
         Assert.True(Show(Frames.ONE, Frames.TWO));
         Assert.Equal(FingerGesture.LEFT_CLICK, frames.GetGesture(1));
         Assert.Equal(FingerGesture.RIGHT_CLICK, frames.GetGesture(2));
