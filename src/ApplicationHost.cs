@@ -9,18 +9,18 @@ public sealed class ApplicationHost
 
     public enum HotkeyCommand { LEFTCONTROL, RIGHTCONTROL }
 
-    public delegate void IdleHandler(HotkeyCommand command);
+    public delegate void HotkeyHandler(HotkeyCommand command);
 
-    IdleHandler handler;
+    HotkeyHandler handler;
     FingerGesture lastGesture;
 
-    public void Invoke(IdleHandler handler)
+    public void SetHotkeyHandler(HotkeyHandler handler)
     {
         this.handler = handler;
     }
 
     /// <summary>At each idle, calls the handler once when the first hand's gesture has just become a click.</summary>
-    public void HistogramClassifier(object sender, EventArgs e)
+    public void CheckClickGesture(object sender, EventArgs e)
     {
         FingerGesture gesture = FrameProvider.Instance().GetGesture(FrameProvider.Instance().FirstKey());
         if (gesture != lastGesture && handler != null)

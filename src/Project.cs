@@ -134,7 +134,7 @@ public sealed class GestureForm : Form
         // Both handlers run each time the UI message queue goes idle, so the frame display
         // refreshes only as often as the loop idles.
         Application.Idle += new EventHandler(processFrameAndUpdateGUI);
-        Application.Idle += new EventHandler(ApplicationHost.Instance.HistogramClassifier);
+        Application.Idle += new EventHandler(ApplicationHost.Instance.CheckClickGesture);
     }
 
     private void processFrameAndUpdateGUI(object sender, EventArgs e)
@@ -193,7 +193,7 @@ public sealed class GestureForm : Form
         }
         else
         {
-            ApplicationHost.Instance.Invoke(new ApplicationHost.IdleHandler(OnHotkeyCommand));
+            ApplicationHost.Instance.SetHotkeyHandler(new ApplicationHost.HotkeyHandler(OnHotkeyCommand));
         }
         Engine.Instance.StartGestureReading();
         StatusLogger.Instance.Log("STATUS_MESSAGE");

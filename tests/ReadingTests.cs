@@ -50,13 +50,13 @@ public class ReadingTests
     {
         List<ApplicationHost.HotkeyCommand> calls = new List<ApplicationHost.HotkeyCommand>();
         Show(Frames.ONE);
-        ApplicationHost.Instance.HistogramClassifier(null, null);
+        ApplicationHost.Instance.CheckClickGesture(null, null);
 
-        ApplicationHost.Instance.Invoke(calls.Add);
+        ApplicationHost.Instance.SetHotkeyHandler(calls.Add);
         foreach (int[] pose in new[] { Frames.PALM, Frames.ONE, Frames.ONE, Frames.TWO, Frames.FIST })
         {
             Show(pose);
-            ApplicationHost.Instance.HistogramClassifier(null, null);
+            ApplicationHost.Instance.CheckClickGesture(null, null);
         }
         Assert.Equal(new[] { ApplicationHost.HotkeyCommand.LEFTCONTROL, ApplicationHost.HotkeyCommand.RIGHTCONTROL }, calls.ToArray());
     }
