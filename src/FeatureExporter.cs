@@ -33,12 +33,12 @@ public sealed class FeatureExporter
     public static float AngleOf(Point P) 
     {
         // Atan2 returns -180..180 degrees; negatives are shifted into 0..360.
-        float radins = (float)Math.Atan2(P.Y, P.X) * 57.29578f;//180/pi
-        if (radins < 0) 
+        float degrees = (float)Math.Atan2(P.Y, P.X) * 57.29578f;//180/pi
+        if (degrees < 0) 
         {
-            radins += 360.0f;
+            degrees += 360.0f;
         }
-        return radins;
+        return degrees;
     }
 
     public static void ExportClassification()

@@ -40,10 +40,10 @@ public sealed class FrameProvider
                 return true;
             }
 
-            foreach(FingerSample frame in handTracker.GetHands().Values)
+            foreach(FingerSample hand in handTracker.GetHands().Values)
             {
-                var data = gestureReader.GetGesture(Engine.GetDescriptors(frame));
-                this.gestureHolder.SetGesture(frame.Id, data);
+                var data = gestureReader.GetGesture(Engine.GetDescriptors(hand));
+                this.gestureHolder.SetGesture(hand.Id, data);
             }
             return true;
         }
@@ -67,14 +67,14 @@ public sealed class FrameProvider
     /// Position is 1-based, so KeyAt(1) gives the first key; a position past the key count gives
     /// -1.
     /// </summary>
-    public int KeyAt(int user)
+    public int KeyAt(int position)
     {
-        if (Keys().Length < user)
+        if (Keys().Length < position)
         {
             return -1;
         }
 
-        return Keys()[user - 1];
+        return Keys()[position - 1];
     }
 
     public int[] Keys()

@@ -16,7 +16,7 @@ public sealed class OpenNiSensor
     ImageGenerator imageGenerator;
 
     public bool Mirror = true;
-    bool _rawMirror = true;
+    bool _appliedMirror = true;
 
     MirrorCapability mirrorCap;
 
@@ -45,10 +45,10 @@ public sealed class OpenNiSensor
         }
 
         // Mirroring is set here on the depth generator, and on the image generator when it is
-        // created; _rawMirror records the applied state so Update can tell when Mirror changes.
+        // created; _appliedMirror records the applied state so Update can tell when Mirror changes.
         mirrorCap = this.GetDepthGenerator().MirrorCapability;
         mirrorCap.SetMirror(Mirror);
-        _rawMirror = Mirror;
+        _appliedMirror = Mirror;
     }
 
     /// <summary>
@@ -111,12 +111,12 @@ public sealed class OpenNiSensor
         if (node == null)
         {
             node = context.CreateAnyProductionTree(generatorType, null);
-            Generator cast = node as Generator;
-            if (cast != null)
+            Generator generator = node as Generator;
+            if (generator != null)
             {
                 // Only newly created nodes are started; nodes found in the context are assumed to
                 // be running already.
-                cast.StartGenerating();
+                generator.StartGenerating();
             }
         }
         return node;
@@ -134,14 +134,14 @@ public sealed class OpenNiSensor
             return;
         }
         // Mirror is a public field, so a change is only applied on the next Update.
-        if (Mirror != _rawMirror) 
+        if (Mirror != _appliedMirror) 
         {
             mirrorCap.SetMirror(Mirror);
             if (imageGenerator != null)
             {
                 imageGenerator.MirrorCapability.SetMirror(Mirror);
             }
-            _rawMirror = Mirror;
+            _appliedMirror = Mirror;
         }
         // Blocks until new data is available, then updates every node.
         context.WaitNoneUpdateAll();

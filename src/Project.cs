@@ -121,9 +121,9 @@ public sealed class GestureForm : Form
     // ------- Controls -------->
 
     private readonly float DISTANCE_MULTIPLIER = 5f;
-    private DateTime HandDepthAndClickTimerStart = DateTime.Now;
+    private DateTime initTimerStart = DateTime.Now;
 
-    private Thread rectifyThread;
+    private Thread pointerThread;
     private int screenHeight;
     private int screenWidth;
     private bool initDone;
@@ -141,7 +141,7 @@ public sealed class GestureForm : Form
     {
         if (!initDone)
         {
-            TimeSpan ts = DateTime.Now - HandDepthAndClickTimerStart;
+            TimeSpan ts = DateTime.Now - initTimerStart;
             if (ts.TotalMilliseconds > 500)
             {
                 Init();
@@ -187,9 +187,9 @@ public sealed class GestureForm : Form
     {
         // A second call stops a running pointer thread and skips the hotkey hookup, so
         // OnHotkeyCommand is attached only when no pointer thread is alive.
-        if (rectifyThread != null && rectifyThread.IsAlive)
+        if (pointerThread != null && pointerThread.IsAlive)
         {
-            rectifyThread.Abort();
+            pointerThread.Abort();
         }
         else
         {
@@ -197,9 +197,9 @@ public sealed class GestureForm : Form
         }
         Engine.Instance.StartGestureReading();
         StatusLogger.Instance.Log("STATUS_MESSAGE");
-        rectifyThread = new Thread(new ThreadStart(MoveMouseToHand));
-        rectifyThread.IsBackground = true;
-        rectifyThread.Start();
+        pointerThread = new Thread(new ThreadStart(MoveMouseToHand));
+        pointerThread.IsBackground = true;
+        pointerThread.Start();
     }
     void MoveMouseToHand()
     {
